@@ -65,3 +65,5 @@ public class Settings
         QuickMenu = config.Bind("Debug", "QuickMenu", false, "Show debug entries in Quick Menu (if installed): print survey.");
     }
 }
+
+public enum FileScope { Employed, Documents }

@@ -338,7 +338,7 @@ namespace LoopsAndWhorls.Model
             {
                 var w = new Weights();
                 var cfg = Plugin.Cfg;
-                var pattern = new[] { cfg.Loop.Value, cfg.Whorl.Value, cfg.Arch.Value, cfg.TentedArch.Value };
+                var pattern = new double[] { cfg.Loop.Value, cfg.Whorl.Value, cfg.Arch.Value, cfg.TentedArch.Value };
                 // All or nothing: one bad value keeps the whole default set.
                 if (pattern.All(x => x >= 0) && pattern.Sum() > 0) w.Pattern = pattern;
                 else Plugin.Log.LogWarning("[prints] pattern weights must be zero or more and not all zero; using 60/30/5/5");

@@ -4,7 +4,7 @@ using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes;
 using HarmonyLib;
 using LoopsAndWhorls.Model;
-using SOD.Common.Lib;
+using static SOD.Common.Lib;
 using UnityEngine;
 
 namespace LoopsAndWhorls.Patches;
