@@ -85,7 +85,11 @@ namespace BepInEx.Configuration
                 try { value = (T)converter.ConvertFromInvariantString(text)!; } catch (Exception) { }
             var entry = new ConfigEntry<T>(this, value);
             // Booleans are written in lower case, as BepInEx writes them.
-            _entries.Add((section, key, description, () => value is bool ? converter.ConvertToInvariantString(entry.Value)!.ToLowerInvariant() : converter.ConvertToInvariantString(entry.Value)!));
+            _entries.Add((section, key, description, () =>
+            {
+                var written = converter.ConvertToInvariantString(entry.Value)!;
+                return value is bool ? written.ToLowerInvariant() : written;
+            }));
             Save();
             return entry;
         }
