@@ -64,7 +64,7 @@ public class EvidencePreset : ScriptableObject
 
 public class Evidence : Il2CppObjectBase
 {
-    public enum DataKey { name, photo, fingerprints, address }
+    public enum DataKey { name, photo, fingerprints }
 
     public string evID;
     public Human writer, belongsTo;
@@ -111,7 +111,7 @@ public class EvidenceFingerprint : Evidence
 
 public class Interactable : Il2CppObjectBase
 {
-    public enum PassedVarType { humanID, roomID }
+    public enum PassedVarType { humanID }
 
     public class Passed
     {
@@ -131,7 +131,7 @@ public class FactPreset : ScriptableObject { }
 
 public class MatchPreset : ScriptableObject
 {
-    public enum MatchCondition { FailIfTwoPrintsNoMatch, visualDescriptors }
+    public enum MatchCondition { FailIfTwoPrintsNoMatch }
 
     public List<MatchCondition> matchConditions = new List<MatchCondition>();
 }
@@ -165,10 +165,10 @@ public class EvidenceFingerprintController : Il2CppObjectBase
 
 public class InterfaceController
 {
-    public enum GameMessageType { notification, gameHeader }
+    public enum GameMessageType { notification }
 }
 
 public class InterfaceControls
 {
-    public enum Icon { empty, fingerprint }
+    public enum Icon { fingerprint }
 }

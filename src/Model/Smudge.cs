@@ -71,7 +71,7 @@ namespace LoopsAndWhorls.Model
             foreach (var (w, p) in ladder)
             {
                 int median = Median(codes, file, seed, w, p);
-                if (best == int.MaxValue || Math.Abs(median - cfg.TargetMedian.Value) < Math.Abs(best - cfg.TargetMedian.Value))
+                if (Math.Abs(median - cfg.TargetMedian.Value) < Math.Abs(best - cfg.TargetMedian.Value))
                     (best, _whole, _pattern) = (median, w, p);
                 // More readable fingers never fit more people.
                 if (median <= cfg.TargetMedian.Value) break;
