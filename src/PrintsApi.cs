@@ -19,13 +19,13 @@ public static class PrintsApi
     public static bool Ready => City.Ready;
 
     /// <summary>Characters in a pattern and in a code: two per finger.</summary>
-    public static int CodeLength => 20;
+    public static int CodeLength => Codes.Length;
 
     /// <summary>Fingers in a print.</summary>
-    public static int Fingers => 10;
+    public static int Fingers => Codes.Fingers;
 
     /// <summary>The character for what is unreadable at the scene.</summary>
-    public static char Unknown => '-';
+    public static char Unknown => Codes.Unknown;
 
     /// <summary>The pattern characters.</summary>
     public static string Patterns => new string(Codes.Patterns);

@@ -58,7 +58,7 @@ public static class Survey
             // The character at f * 2 is finger f's pattern. Each citizen adds ten fingers, so 100
             // citizens give 1000 counted fingers.
             var mix = Codes.Patterns.ToDictionary(p => p,
-                p => codes.Sum(c => Enumerable.Range(0, 10).Count(f => c[f * 2] == p)));
+                p => codes.Sum(c => Enumerable.Range(0, Codes.Fingers).Count(f => c[f * 2] == p)));
             // Max(1, …) avoids dividing by zero when there are no codes.
             int total = Math.Max(1, mix.Values.Sum());
             Plugin.Log.LogInfo("[prints] patterns across all fingers: " +
