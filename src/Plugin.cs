@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace LoopsAndWhorls;
 
-[BepInEx.BepInPlugin("melvaro.loopsandwhorls", "Loops & Whorls", "1.0.0")]
+[BepInPlugin("melvaro.loopsandwhorls", "Loops & Whorls", "1.0.0")]
 [BepInDependency("Venomaus.SOD.Common")]
 [BepInDependency("EvidenceObfuscation", BepInDependency.DependencyFlags.SoftDependency)]
 [BepInIncompatibility("m75partialprints")]
@@ -27,7 +27,7 @@ public class Plugin : BasePlugin
         new Harmony("melvaro.loopsandwhorls").PatchAll();
         PrintFile.Install();
         City.Install();
-        Log.LogInfo($"{"Loops & Whorls"} {"1.0.0"} loaded.");
+        Log.LogInfo("Loops & Whorls 1.0.0 loaded.");
     }
 }
 

@@ -119,7 +119,7 @@ namespace LoopsAndWhorls.Model
         public static IReadOnlyDictionary<int, string> All
         {
             // Callers get an empty map, never null, before the city is ready.
-            get { return Ensure() ? _codes : (IReadOnlyDictionary<int, string>)new Dictionary<int, string>(); }
+            get { return Ensure() ? _codes : new Dictionary<int, string>(); }
         }
 
         /// <summary>
@@ -350,8 +350,8 @@ namespace LoopsAndWhorls.Model
                     var bands = cfg.RidgeBands.Value.Split(',').Select(s => double.Parse(s.Trim(), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
                     // Exactly five weights, one for each ridge count 1-5. The throw sends bad
                     // input to the same warning as a parse failure.
-                    if (bands.Length == 5 && bands.All(x => x >= 0) && Enumerable.Sum(bands) > 0) w.Bands = bands;
-                    else throw new System.FormatException();
+                    if (bands.Length == 5 && bands.All(x => x >= 0) && bands.Sum() > 0) w.Bands = bands;
+                    else throw new FormatException();
                 }
                 catch { Plugin.Log.LogWarning($"[prints] RidgeBands '{cfg.RidgeBands.Value}' is not five non-negative numbers; using 15,25,30,20,10"); }
 
