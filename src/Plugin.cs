@@ -4,7 +4,6 @@ using BepInEx.Unity.IL2CPP;
 using BepInEx.Logging;
 using HarmonyLib;
 using LoopsAndWhorls.Model;
-using UnityEngine;
 
 namespace LoopsAndWhorls;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using LoopsAndWhorls.Model;
-using UnityEngine;
 
 namespace LoopsAndWhorls;
 

@@ -1,13 +1,8 @@
-using BepInEx;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using BepInEx.Configuration;
-using Il2CppInterop.Runtime;
 using SOD.Common;
-using SOD.Common.Helpers;
-using UnityEngine;
 
 namespace LoopsAndWhorls.Model
 {

@@ -1,9 +1,5 @@
 using System;
-using System.Collections.Generic;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes;
 using HarmonyLib;
-using LoopsAndWhorls.Model;
 using static SOD.Common.Lib;
 using UnityEngine;
 
