@@ -159,7 +159,7 @@ public class JobTests
         using (Game.Set(Plugin.Cfg.TentedArch, 0f))
         {
             Game.New();
-                Assert.Equal(string.Concat(Enumerable.Repeat("A0", 10)), PrintsApi.FullCode(7));
+            Assert.Equal(string.Concat(Enumerable.Repeat("A0", 10)), PrintsApi.FullCode(7));
         }
         using (Game.Set(Plugin.Cfg.Arch, -1f))
         using (Game.Set(Plugin.Cfg.RidgeBands, "1,2,3"))

@@ -33,7 +33,7 @@ namespace LoopsAndWhorls.Model
         // Draws from r how many fingers are whole and how many pattern only, and which they are.
         private static string Smear(string code, ulong r, (int min, int max) whole, (int min, int max) pattern)
         {
-            int span = Plugin.Cfg.OneHand.Value ? Codes.PerHand : Codes.Fingers;
+            int span = Span;
             int w = Math.Min(Draw(whole, Codes.Hash(r, 1)), span);
             int p = Math.Min(Draw(pattern, Codes.Hash(r, 2)), span - w);
             // One hand: fingers 0-4 or 5-9, picked per print.
@@ -49,6 +49,9 @@ namespace LoopsAndWhorls.Model
             return new string(print);
         }
 
+        // The fingers a print can show: one hand's, or all ten.
+        private static int Span => Plugin.Cfg.OneHand.Value ? Codes.PerHand : Codes.Fingers;
+
         private static int Draw((int min, int max) range, ulong h) => range.min + (int)(h % (ulong)(range.max - range.min + 1));
 
         /// <summary>
@@ -60,7 +63,7 @@ namespace LoopsAndWhorls.Model
             var cfg = Plugin.Cfg;
             var whole = Read("WholeFingers", cfg.WholeFingers.Value);
             var pattern = Read("PatternOnlyFingers", cfg.PatternOnlyFingers.Value);
-            int span = cfg.OneHand.Value ? Codes.PerHand : Codes.Fingers;
+            int span = Span;
             // The candidates, least readable first. PatternOnlyFingers "0" means none unless
             // WholeFingers is "0" too.
             var ladder = whole != (0, 0) ? new[] { (whole, pattern) }
